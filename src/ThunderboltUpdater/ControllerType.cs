@@ -1,0 +1,9 @@
+using FwUpdateAPI;
+
+namespace ThunderboltUpdater
+{
+    internal enum ControllerType { host, device };
+
+   
+
+}

@@ -1,0 +1,23 @@
+/*
+ * Entry point that hands the arguments to the shared TbtRunCommand instance and returns its result
+ * as the exit code.
+ */
+using ThunderboltUpdater;
+
+namespace ThunderboltUpdaterCmd
+{
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            if (TbtRunCommand.Instance.GetComand(args))
+            {
+                int result = TbtRunCommand.Instance.RunComand();
+                return result;
+            }
+
+            // Exit code 1 means GetComand returned false and nothing was run.
+            return 1;
+        }
+    }
+}

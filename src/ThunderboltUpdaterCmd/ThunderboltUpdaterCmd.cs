@@ -323,6 +323,7 @@ namespace ThunderboltUpdaterCmd
                         {
                             m_reboot = true;
                         }
+                        else m_filename = args[1];
                     }
 
                     if (args.Length == 3)
@@ -330,6 +331,7 @@ namespace ThunderboltUpdaterCmd
                         if (args[1] == "-r" || args[1] == "--reboot")
                         {
                             m_filename = args[2];
+                            m_reboot = true;
                         }
                         else
                         {
@@ -407,7 +409,7 @@ namespace ThunderboltUpdaterCmd
         {
             Console.WriteLine("***IXVEVO Thunderbolt Update Utility***");
             Console.WriteLine("1 - Display all Thunderbolt controllers");
-            Console.WriteLine("\t- usage: ThunderboltUpdater.exe --dispaly");
+            Console.WriteLine("\t- usage: ThunderboltUpdater.exe --display");
             Console.WriteLine("2 - Update Thunderbolt controller with default file in /bin");
             Console.WriteLine("\t- usage: ThunderboltUpdater.exe --update");
             Console.WriteLine("3 - Update Thunderbolt controller");

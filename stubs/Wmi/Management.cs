@@ -130,19 +130,12 @@ namespace System.Management
 
     public class ManagementClass : ManagementObject
     {
-        private readonly string m_scope = @"root\cimv2";
-
         /// <summary>
-        /// A path is "Class" in root\cimv2, or "namespace:Class".
+        /// The program names its class without a namespace, which means root\cimv2.
         /// </summary>
         public ManagementClass(string path)
         {
-            string[] parts = path.Split(':');
-            if (parts.Length == 2)
-            {
-                m_scope = parts[0];
-            }
-            ClassName = parts.Last();
+            ClassName = path;
         }
 
         public ManagementScope Scope { get; } = new ManagementScope();
@@ -156,7 +149,7 @@ namespace System.Management
 
         public ManagementObjectCollection GetInstances()
         {
-            return ManagementObjectCollection.Query(m_scope, ClassName);
+            return ManagementObjectCollection.Query(@"root\cimv2", ClassName);
         }
     }
 }

@@ -131,7 +131,7 @@ namespace ThunderboltUpdaterCmd
                 SdkTbtBase selectedController = GetSelectedController();
                 string firmwareFileToUse = m_firmwareFilename;
 
-                if (m_isLoadDevice && m_controllers.Count() > 1)
+                if (m_isLoadDevice && m_controllers.OfType<SdkTbtDevice>().Count() > 1)
                 {
                     TbtCmdUtility.LogConsoleOutput("More than one Thunderbolt Device is present. Important - Please make sure Only one Thunderbolt Device is connected and try again!");
                     return;
@@ -196,11 +196,11 @@ namespace ThunderboltUpdaterCmd
             if (m_controllers.Any())
             {
                 m_errorCode = 0;
-                uint currentNvmVersion = 0;
                 uint controllerIndex = 0;
 
                 foreach (SdkTbtBase controller in m_controllers)
                 {
+                    uint currentNvmVersion = 0;
                     try
                     {
                         currentNvmVersion = controller.GetCurrentNvmVersion();

@@ -40,6 +40,11 @@ namespace ThunderboltUpdater.Tests
 
                 machine.Run("-d");
                 Assert.Contains(HostVersion + "21.3.2.2.0", machine.Output);
+
+                // With the dock enabled beside the host, the dock is the one device, and it is flashed.
+                machine.Edit("config/app.config", "<dock enable=\"false\"", "<dock enable=\"true\"");
+                Assert.Equal(0, machine.Run("-u"));
+                Assert.Contains("TBT_DOCK_REV1501_SSID8190.bin", machine.Output);
             }
         }
 

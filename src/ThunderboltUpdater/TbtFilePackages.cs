@@ -47,9 +47,10 @@ namespace ThunderboltUpdater
             File.Delete(resourceFile);
 
             /// Perform the disk creation
-            Stream stream = new FileStream(resourceFile, FileMode.CreateNew, FileAccess.Write, FileShare.Write);
-            stream.Write(resource, 0, resource.Length);
-            stream.Close();
+            using (Stream stream = new FileStream(resourceFile, FileMode.CreateNew, FileAccess.Write, FileShare.Write))
+            {
+                stream.Write(resource, 0, resource.Length);
+            }
             sm_files.Add(resourceFile);
         }
 

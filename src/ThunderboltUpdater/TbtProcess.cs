@@ -28,6 +28,10 @@ namespace ThunderboltUpdater
             {
                 throw e;
             }
+            finally
+            {
+                process.Dispose();
+            }
         }
     }
 }

@@ -56,7 +56,7 @@ namespace ThunderboltUpdater
         [DllImport("EtdDrvrSupp.dll", EntryPoint = "EtdDrvrWriteMemory", CharSet = CharSet.Ansi)]
         public static extern bool EtdDrvrWriteMemory(UInt64 memAddress, UInt64 data, UInt32 byteLength);
         [DllImport("EtdDrvrSupp.dll", EntryPoint = "EtdDrvrReadMemory", CharSet = CharSet.Ansi)]
-        internal static extern UInt64 EtdDrvrReadMemory(UInt64 tbtForecPowerGpioAdd, UInt32 p);
+        internal static extern UInt64 EtdDrvrReadMemory(UInt64 memAddress, UInt32 byteLength);
         /// <summary>
         /// Takes bus, slot, offset and size and returns the value read as a UInt64.
         /// </summary>

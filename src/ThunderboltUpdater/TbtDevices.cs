@@ -1,7 +1,7 @@
 /*
- * Collects the updatable devices reported by FwUpdateAPI's WMI query. LoadUpdableDevices polls up
+ * Collects the updatable devices reported by FwUpdateAPI's WMI query. LoadUpdatableDevices polls up
  * to three times, 15 seconds apart, while the query returns nothing. It stores only the devices
- * whose Updatable flag is set, and GetUpdableDevices returns that same list.
+ * whose Updatable flag is set, and GetUpdatableDevices returns that same list.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace ThunderboltUpdater
             m_devices = new List<SdkTbtDevice>();
         }
 
-        public List<SdkTbtDevice> GetUpdableDevices()
+        public List<SdkTbtDevice> GetUpdatableDevices()
         {
             return m_devices;
         }
@@ -29,7 +29,7 @@ namespace ThunderboltUpdater
         /// the list is left empty. Any exception stops the polling and returns false with the list
         /// untouched.
         /// </summary>
-        public bool LoadUpdableDevices()
+        public bool LoadUpdatableDevices()
         {
             bool result = false;
 

@@ -25,8 +25,8 @@ namespace ThunderboltUpdater
 
         public static string TBT_FW_UPDATE_SUCCESS = "Firmware has been successfully updated - It's recommended to restart your computer";
         public static string TBT_FW_UPDATE_COMPLETE = "Firmware update is completed. Please restart your system.";
-        public static string TBT_FW_UPDATE_COMPLETE_FAILE = "Update is completed. Firmware update failed.";
-        public static string TBT_FW_UPDATE_FAILE = "Firmware update failed";
+        public static string TBT_FW_UPDATE_COMPLETE_FAILED = "Update is completed. Firmware update failed.";
+        public static string TBT_FW_UPDATE_FAILED = "Firmware update failed";
 
         public static string TBT_FW_UPDATE_START_READY = 
             "Your Thunderbolt™ firmware will be updated. Make sure not to perform any actions related to Thunderbolt™ through the Thunderbolt™  system tray aplication. Important - please make sure your PC is connected to an AC power source and do not turn off the power during the update process. The update may take several minutes to complete.";

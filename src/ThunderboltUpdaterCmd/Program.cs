@@ -10,13 +10,13 @@ namespace ThunderboltUpdaterCmd
     {
         static int Main(string[] args)
         {
-            if (TbtRunCommand.Instance.GetComand(args))
+            if (TbtRunCommand.Instance.GetCommand(args))
             {
-                int result = TbtRunCommand.Instance.RunComand();
+                int result = TbtRunCommand.Instance.RunCommand();
                 return result;
             }
 
-            // Exit code 1 means GetComand returned false and nothing was run.
+            // Exit code 1 means GetCommand returned false and nothing was run.
             return 1;
         }
     }

@@ -76,10 +76,10 @@ namespace ThunderboltUpdaterCmd
 
             if (m_isLoadDevice)
             {
-                isLoadedDevice = m_devicesControllers.LoadUpdableDevices();
+                isLoadedDevice = m_devicesControllers.LoadUpdatableDevices();
                 if (isLoadedDevice)
                 {
-                    foreach (SdkTbtDevice device in m_devicesControllers.GetUpdableDevices())
+                    foreach (SdkTbtDevice device in m_devicesControllers.GetUpdatableDevices())
                     {
                         m_controllers.Add(device);
                     }
@@ -123,7 +123,7 @@ namespace ThunderboltUpdaterCmd
             DisplayControllersList();
         }
 
-        public void UpdateFiemware()
+        public void UpdateFirmware()
         {
             m_errorCode = 1;
             if (m_controllers.Any() && m_controllers.Count > m_selectedIndex)
@@ -184,7 +184,7 @@ namespace ThunderboltUpdaterCmd
                 catch (Exception ex)
                 {
                     TbtCmdUtility.LogConsoleOutput(ex.Message);
-                    TbtCmdUtility.LogConsoleOutput(TbtStatus.TBT_FW_UPDATE_FAILE);
+                    TbtCmdUtility.LogConsoleOutput(TbtStatus.TBT_FW_UPDATE_FAILED);
                 }
             }
         }
@@ -289,7 +289,7 @@ namespace ThunderboltUpdaterCmd
             }
         }
 
-        public bool GetComand(string[] args)
+        public bool GetCommand(string[] args)
         {
             bool isSuccess = false;
 
@@ -354,7 +354,7 @@ namespace ThunderboltUpdaterCmd
             return isSuccess;            
         }
 
-        public int RunComand()
+        public int RunCommand()
         {
             int errorCode = 0;
 
@@ -399,7 +399,7 @@ namespace ThunderboltUpdaterCmd
 
             this.LoadControllers();
             Thread.Sleep(SLEEP_TIME_MS);
-            UpdateFiemware();
+            UpdateFirmware();
 
             TbtCmdUtility.LogConsoleOutput(Process.GetCurrentProcess().ProcessName + " return code " + m_errorCode);
             return m_errorCode;

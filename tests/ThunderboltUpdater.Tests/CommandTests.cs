@@ -1,6 +1,6 @@
 /*
  * The program's commands (jobs 1 to 6 of JOBS.md), run as a user runs them on the sample machine,
- * and the rules of GetComand and UpdateFiemware that they rest on.
+ * and the rules of GetCommand and UpdateFirmware that they rest on.
  */
 using System;
 using System.IO;
@@ -97,7 +97,7 @@ namespace ThunderboltUpdater.Tests
         }
 
         [Fact]
-        public void GetComand_TakesTheCommandTheFileAndTheReboot()
+        public void GetCommand_TakesTheCommandTheFileAndTheReboot()
         {
             using (new Machine())
             {
@@ -118,7 +118,7 @@ namespace ThunderboltUpdater.Tests
         {
             TbtRunCommand command = new TbtRunCommand();
             GC.SuppressFinalize(command);
-            if (!command.GetComand(args))
+            if (!command.GetCommand(args))
             {
                 return "False";
             }
@@ -140,14 +140,14 @@ namespace ThunderboltUpdater.Tests
                 // More than one device with the dock enabled.
                 machine.Edit("wmi.xml", "</namespace>\n</wmi>", "<TbtController Id=\"dock1\" Type=\"device\" Updatable=\"true\" Nvm=\"nvm/dock.nvm\"/></namespace></wmi>");
                 TbtFwtUpdaterCLI cli = Loaded(dock: true);
-                cli.UpdateFiemware();
+                cli.UpdateFirmware();
                 Assert.Equal(1, cli.GetErrorCode());
 
                 // A flash that fails.
                 cli = Loaded(dock: false);
                 using (File.Open(machine.PathOf("nvm/host.nvm"), FileMode.Open, FileAccess.Read, FileShare.None))
                 {
-                    cli.UpdateFiemware();
+                    cli.UpdateFirmware();
                 }
                 Assert.Equal(1, cli.GetErrorCode());
                 Assert.EndsWith("Firmware update failed\n", File.ReadAllText(machine.PathOf("updater.log")));

@@ -18,7 +18,7 @@ namespace ThunderboltUpdater
         /// Every path written through SaveResourceToDisk or UnpackFwFile is added here.
         /// RemoveUnpackedFiles deletes those files but does not empty the list.
         /// </summary>
-        public List<string> sm_files = new List<string>();
+        public List<string> m_files = new List<string>();
 
         private TbtFilePackages()
         {
@@ -51,12 +51,12 @@ namespace ThunderboltUpdater
             {
                 stream.Write(resource, 0, resource.Length);
             }
-            sm_files.Add(resourceFile);
+            m_files.Add(resourceFile);
         }
 
         public void RemoveUnpackedFiles()
         {
-            foreach (string file in sm_files)
+            foreach (string file in m_files)
             {
                 File.Delete(file);
             }
@@ -68,7 +68,7 @@ namespace ThunderboltUpdater
             // argument, rather than the current directory that the lookups below use.
             string path = Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]);
             SaveResourceToDisk(resource, path + @"\" + fwFileName);
-            sm_files.Add(path + @"\" + fwFileName);
+            m_files.Add(path + @"\" + fwFileName);
         }
 
         /// <summary>

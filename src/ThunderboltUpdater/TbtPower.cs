@@ -70,10 +70,10 @@ namespace ThunderboltUpdater
         /// </summary>
         public static bool PowerMWS(bool option)
         {
-            string systemType = HpIdentification.GetHpSystemId();
-            if ((systemType.CompareTo(HpIdentification.ARIAL) == 0) ||
-                (systemType.CompareTo(HpIdentification.VENETIAN) == 0) ||
-                (systemType.CompareTo(HpIdentification.ZOLTAR) == 0))
+            string systemId = HpIdentification.GetHpSystemId();
+            if ((systemId.CompareTo(HpIdentification.ARIAL) == 0) ||
+                (systemId.CompareTo(HpIdentification.VENETIAN) == 0) ||
+                (systemId.CompareTo(HpIdentification.ZOLTAR) == 0))
             {
                 if (option)
                 {
@@ -85,8 +85,8 @@ namespace ThunderboltUpdater
                 }
                 return true;
             }
-            if ((systemType.CompareTo(HpIdentification.ENCORE) == 0) ||
-                (systemType.CompareTo(HpIdentification.MERITAGE) == 0))
+            if ((systemId.CompareTo(HpIdentification.ENCORE) == 0) ||
+                (systemId.CompareTo(HpIdentification.MERITAGE) == 0))
             {
                 if (option)
                 {

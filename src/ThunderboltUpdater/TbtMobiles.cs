@@ -28,13 +28,13 @@ namespace ThunderboltUpdater
 
             if (EtdDriverDllApi.MGSupportMapMemory(address, 1, ref memPointer, 0, 0)) // Power on
             {
-                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, (UInt32)4);
+                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, 4);
 
                 UInt64 val = memValue & 0x1;
                 if (val != 0x1)
                 {
                     memValue = memValue | 0x1;
-                    EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, (UInt32)4);
+                    EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, 4);
                 }
                 EtdDriverDllApi.MGSupportUnmapMemory(memPointer, 1, 0, 0);
             }
@@ -51,9 +51,9 @@ namespace ThunderboltUpdater
 
             if (EtdDriverDllApi.MGSupportMapMemory(address, 1, ref memPointer, 0, 0))
             {
-                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, (UInt32)4);
+                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, 4);
                 memValue = memValue & 0xfffffffe;
-                EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, (UInt32)4);
+                EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, 4);
                 EtdDriverDllApi.MGSupportUnmapMemory(memPointer, 1, 0, 0);
             }
         }

@@ -77,11 +77,11 @@ namespace ThunderboltUpdater
             {
                 if (option)
                 {
-                    TbtMobiles.TbtPowerOn((UInt64)0xFDAE0728);
+                    TbtMobiles.TbtPowerOn(0xFDAE0728);
                 }
                 else
                 {
-                    TbtMobiles.TbtPowerOff((UInt64)0xFDAE0728);
+                    TbtMobiles.TbtPowerOff(0xFDAE0728);
                 }
                 return true;
             }
@@ -90,11 +90,11 @@ namespace ThunderboltUpdater
             {
                 if (option)
                 {
-                    TbtMobiles.TbtPowerOn((UInt64)0xFDAE05E0);
+                    TbtMobiles.TbtPowerOn(0xFDAE05E0);
                 }
                 else
                 {
-                    TbtMobiles.TbtPowerOff((UInt64)0xFDAE05E0);
+                    TbtMobiles.TbtPowerOff(0xFDAE05E0);
                 }
                 return true;
             }

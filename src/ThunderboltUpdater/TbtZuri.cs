@@ -25,15 +25,15 @@ namespace ThunderboltUpdater
             UInt64 memPointer = 0;
             UInt64 memValue = 0;
 
-            if (EtdDriverDllApi.MGSupportMapMemory((UInt64)0xFDAE0758, 1, ref memPointer, 0, 0)) // Power on
+            if (EtdDriverDllApi.MGSupportMapMemory(0xFDAE0758, 1, ref memPointer, 0, 0)) // Power on
             {
-                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, (UInt32)4); // Read memory
+                memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, 4); // Read memory
 
-                UInt64 val = memValue & (UInt64)0x1;
-                if (val != (UInt64)0x1)
+                UInt64 val = memValue & 0x1;
+                if (val != 0x1)
                 {
-                    memValue = memValue | (UInt64)0x1;
-                    EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, (UInt32)4);
+                    memValue = memValue | 0x1;
+                    EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, 4);
                 }
                 EtdDriverDllApi.MGSupportUnmapMemory(memPointer, 1, 0, 0);
             }
@@ -48,11 +48,11 @@ namespace ThunderboltUpdater
             UInt64 memPointer = 0;
             UInt64 memValue = 0;
 
-            if (EtdDriverDllApi.MGSupportMapMemory((UInt64)0xFDAE0758, 1, ref memPointer, 0, 0))
+            if (EtdDriverDllApi.MGSupportMapMemory(0xFDAE0758, 1, ref memPointer, 0, 0))
             {
                 memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, 4);
-                memValue = memValue & (UInt64)0xfffffffe;
-                EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, (UInt32)4);
+                memValue = memValue & 0xfffffffe;
+                EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, 4);
                 EtdDriverDllApi.MGSupportUnmapMemory(memPointer, 1, 0, 0);
             }
 

@@ -83,8 +83,7 @@ namespace ThunderboltUpdater
             {
                 if (data.GetPropertyValue("Name").ToString() == "System Board ID")
                 {
-                    systemId = data.GetPropertyValue("Value").ToString();
-                    return systemId;
+                    return data.GetPropertyValue("Value").ToString();
                 }
             }
 

@@ -4,7 +4,6 @@
  * then parse its name.
  */
 using System;
-using System.Linq;
 
 namespace ThunderboltUpdater
 {
@@ -36,7 +35,7 @@ namespace ThunderboltUpdater
             if (!string.IsNullOrEmpty(filename))
             {
                 //L21160_001_TPD1F5_HW2_ITL01_REV3219_2631_SQExx.bin
-                var parts = filename.Split('_').ToList();
+                var parts = filename.Split('_');
                 foreach (var part in parts)
                 {
                     if (part.StartsWith("rev", StringComparison.CurrentCultureIgnoreCase))
@@ -50,18 +49,12 @@ namespace ThunderboltUpdater
 
         public static string ParseFWVersion(UInt32 value32)
         {
-            UInt32 verA = 0;
-            UInt32 verB = 0;
-            UInt32 verC = 0;
-            UInt32 verD = 0;
+            UInt32 verA = value32 % 10;
+            UInt32 verB = (value32 /= 10) % 10;
+            UInt32 verC = (value32 /= 10) % 10;
+            UInt32 verD = (value32 /= 10) % 10;
 
-            verA = value32 % 10;
-            verB = (value32 /= 10) % 10;
-            verC = (value32 /= 10) % 10;
-            verD = (value32 /= 10) % 10;
-
-            string Ver = verD.ToString() + "." + verC.ToString() + "." + verB.ToString() + "." + verA.ToString();
-            return Ver;
+            return verD.ToString() + "." + verC.ToString() + "." + verB.ToString() + "." + verA.ToString();
         }
 
 

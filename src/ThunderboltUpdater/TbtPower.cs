@@ -21,8 +21,7 @@ namespace ThunderboltUpdater
         /// </summary>
         public static void ForcePower(bool option = true)
         {
-            bool result = false;
-            result = PowerDWS(option);
+            bool result = PowerDWS(option);
             if (result == false)
             {
                 result = PowerMWS(option);
@@ -114,7 +113,7 @@ namespace ThunderboltUpdater
                 {
                     ManagementBaseObject inParams = data.GetMethodParameters("SetForcePower");
                     inParams["Data"] = toggle;
-                    ManagementBaseObject outParams = data.InvokeMethod("SetForcePower", inParams, null);
+                    data.InvokeMethod("SetForcePower", inParams, null);
                 }
             }
             catch (Exception e)

@@ -37,8 +37,7 @@ namespace ThunderboltUpdater
 
             EtdDriverDllApi.OutPortB(0x8FF, 0);
             byte tmpETI = EtdDriverDllApi.InPortB(0x804);
-            int intTmpETI = tmpETI & 0xfe;
-            EtdDriverDllApi.OutPortB(0x804, (byte)intTmpETI);
+            EtdDriverDllApi.OutPortB(0x804, (byte)(tmpETI & 0xfe));
 
             EtdDriverDllApi.OutPortB(0x8FF, ecbIndexBank6);
 

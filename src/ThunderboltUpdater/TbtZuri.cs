@@ -29,8 +29,7 @@ namespace ThunderboltUpdater
             {
                 memValue = EtdDriverDllApi.EtdDrvrReadMemory(memPointer, 4); // Read memory
 
-                UInt64 val = memValue & 0x1;
-                if (val != 0x1)
+                if ((memValue & 0x1) != 0x1)
                 {
                     memValue = memValue | 0x1;
                     EtdDriverDllApi.EtdDrvrWriteMemory(memPointer, memValue, 4);

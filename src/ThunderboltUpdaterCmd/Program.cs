@@ -12,8 +12,7 @@ namespace ThunderboltUpdaterCmd
         {
             if (TbtRunCommand.Instance.GetCommand(args))
             {
-                int result = TbtRunCommand.Instance.RunCommand();
-                return result;
+                return TbtRunCommand.Instance.RunCommand();
             }
 
             // Exit code 1 means GetCommand returned false and nothing was run.

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FwUpdateAPI;
 using System.Threading;
-using System.Runtime.CompilerServices;
 
 namespace ThunderboltUpdater
 {
